@@ -299,4 +299,57 @@ namespace QQGameRecord
             MemApi.CloseHandle(hProcess);
         }
     }
+    public class MemHlddz
+    {
+        private int pid = 0;
+        /// <summary>按进程名找游戏进程，找到返回 true</summary>
+        public bool CheckProcess(string processName)
+        {
+            pid = MemApi.GetPidByProcessName(processName);
+            return pid != 0;
+        }
+        public int GetMySeat()
+        {
+            return MemApi.ReadMemoryValue(HlddzAddr.Seat[HlddzAddr.VerIdx], pid);
+        }
+        public int GetMyPNum() { return GetPNum(HlddzVar.intSeatMine); }
+        public int GetLeftPNum() { return GetPNum(HlddzVar.intSeatLeft); }
+        public int GetRightPNum() { return GetPNum(HlddzVar.intSeatRight); }
+        private int GetPNum(int seat)
+        {
+            return MemApi.ReadMemoryValue(HlddzAddr.PNum[HlddzAddr.VerIdx, seat], pid);
+        }
+        /// <summary>三个座位的准备状态</summary>
+        public int[] GetReady()
+        {
+            int[] ready = new int[3];
+            for (int i = 0; i < 3; i++)
+                ready[i] = MemApi.ReadMemoryValue(HlddzAddr.Ready[HlddzAddr.VerIdx, i], pid);
+            return ready;
+        }
+        /// <summary>自己手上的 intPNowMineNum 张牌</summary>
+        public List<String> GetMyPAll()
+        {
+            List<String> listP = new List<String>();
+            for (int i = 0; i < HlddzVar.intPNowMineNum; i++)
+            {
+                int p = GetPValue(HlddzAddr.MyP[HlddzAddr.VerIdx] + i * 12);
+                if (StrHelper.isP(p))
+                    listP.Add(p.ToString("X2"));
+            }
+            return listP;
+        }
+        /// <summary>三张底牌</summary>
+        public string[] GetPdi()
+        {
+            string[] arr = new string[3];
+            for (int i = 0; i < 3; i++)
+                arr[i] = GetPValue(HlddzAddr.Pdi[HlddzAddr.VerIdx] + i * 12).ToString("X2");
+            return arr;
+        }
+        public int GetPValue(int address)
+        {
+            return MemApi.ReadMemoryValue(address, pid);
+        }
+    }
 }
