@@ -46,11 +46,12 @@ namespace QQGameRecord
         private void Draw()
         {
             List<String> arr = new List<String>();
-            foreach (int f in arrFace)
-            {
-                int n = listP.FindAll(p => (Convert.ToInt32(p, 16) & 0x0F) == f).Count;
-                arr.Add(FormBar.Face(f.ToString("X2")) + ":" + n + "/" + (f > 13 ? PFu : PFu * 4));
-            }
+            if (listP.Count > 0)
+                foreach (int f in arrFace)
+                {
+                    int n = listP.FindAll(p => (Convert.ToInt32(p, 16) & 0x0F) == f).Count;
+                    arr.Add(FormBar.Face(f.ToString("X2")) + ":" + n + "/" + (f > 13 ? PFu : PFu * 4));
+                }
             lblP.Text = String.Join(" ", arr);
         }
     }

@@ -377,6 +377,7 @@ namespace QQGameRecord
             HlddzVar.intPNowMineNum = -1;
             HlddzVar.intPNowLeftNum = -1;
             HlddzVar.intPNowRightNum = -1;
+            HlddzVar.intPMineNum = HlddzVar.intPLeftNum = HlddzVar.intPRightNum = 0;
             HlddzVar.listMyPAll = null;
             HlddzVar.listPAll = getPAll();
         }

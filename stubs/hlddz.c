@@ -5,7 +5,7 @@
  *   count a b c         三个座位的张数
  *   hand c1 c2 ...      我的牌（十六进制牌码）
  *   bottom c1 c2 c3     三张底牌
- *   play S c1 c2 ...    座位 S 出牌：记下出的牌，张数减少
+ *   play S c1 c2 ...    座位 S 出牌：记下出的牌，张数减少（我出的也从手上拿掉）
  * 输入结束就退出。 */
 #define _GNU_SOURCE
 #include <stdio.h>
@@ -46,8 +46,17 @@ int main(void)
         else if (!strcmp(cmd, "count")) sscanf(rest, "%d %d %d", &m->count[0], &m->count[1], &m->count[2]);
         else if (!strcmp(cmd, "hand")) { memset(m->hand, 0, sizeof m->hand); cards(rest, m->hand, 20); }
         else if (!strcmp(cmd, "bottom")) cards(rest, m->bottom, 3);
-        else if (!strcmp(cmd, "play") && sscanf(rest, "%d %n", &s, &n) == 1 && s >= 0 && s < 3)
-            m->count[s] -= cards(rest + n, m->out[s], 20);
+        else if (!strcmp(cmd, "play") && sscanf(rest, "%d %n", &s, &n) == 1 && s >= 0 && s < 3) {
+            int k = cards(rest + n, m->out[s], 20);
+            m->count[s] -= k;
+            for (int i = 0; s == m->seat && i < k; i++)      /* 我出的牌从手上拿掉 */
+                for (int j = 0; j < 20; j++)
+                    if (m->hand[3 * j] == m->out[s][3 * i]) {
+                        memmove(&m->hand[3 * j], &m->hand[3 * j + 3], (19 - j) * 12);
+                        m->hand[57] = 0;
+                        break;
+                    }
+        }
         else { printf("? %s", line); fflush(stdout); continue; }
         printf("ok\n");
         fflush(stdout);

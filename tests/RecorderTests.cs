@@ -167,15 +167,17 @@ namespace QQGameRecord.Tests
         }
 
         [Fact]
-        public void End_WhenASeatHasNoCards_ClearsAndHidesBars()
+        public void End_WhenASeatHasNoCards_ClearsAndHidesBars_NextRoundStartsClean()
         {
             Deal(0, 2);
             game.Send("play 1 23 33");
             Tick();
-            game.Send("count 0 15 20", "ready 6 6 6");
+            game.Send("ready 6 6 6", "count 0 15 20");
             Assert.Equal("斗地主:结束", Tick());
             Assert.Equal("右 ", Shown("frmRight"));
             Assert.False(Frm("frmLeft").Visible || Frm("frmRight").Visible || Frm("frmRemain").Visible);
+            Deal(0, 1);
+            Assert.Equal("右 ", Shown("frmRight"));
         }
 
         [Fact]
