@@ -16,15 +16,20 @@ namespace QQGameRecord
         public FormBar() : this("") { }
         public FormBar(string msg)
         {
-            this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            this.ShowInTaskbar = false;
-            this.TopMost = true;
-            this.StartPosition = FormStartPosition.Manual;
-            this.ClientSize = new Size(460, 24);
-            lblP.Dock = DockStyle.Fill;
-            lblP.TextAlign = ContentAlignment.MiddleLeft;
-            this.Controls.Add(lblP);
+            InitBar(this, lblP, 460);
             ShowMsg(msg);
+        }
+        /// <summary>小窗的样子：置顶的工具窗，一行文字</summary>
+        internal static void InitBar(Form frm, Label lbl, int width)
+        {
+            frm.FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            frm.ShowInTaskbar = false;
+            frm.TopMost = true;
+            frm.StartPosition = FormStartPosition.Manual;
+            frm.ClientSize = new Size(width, 24);
+            lbl.Dock = DockStyle.Fill;
+            lbl.TextAlign = ContentAlignment.MiddleLeft;
+            frm.Controls.Add(lbl);
         }
         /// <summary>牌的编码（十六进制）按低 4 位换成牌面</summary>
         public static string Face(string p)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace QQGameRecord
@@ -17,14 +16,7 @@ namespace QQGameRecord
         public FormRemain(string msg)
         {
             this.Text = msg;
-            this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            this.ShowInTaskbar = false;
-            this.TopMost = true;
-            this.StartPosition = FormStartPosition.Manual;
-            this.ClientSize = new Size(680, 24);
-            lblP.Dock = DockStyle.Fill;
-            lblP.TextAlign = ContentAlignment.MiddleLeft;
-            this.Controls.Add(lblP);
+            FormBar.InitBar(this, lblP, 680);
         }
         /// <summary>bAdd 为 false 时先清空，再记入 listShow</summary>
         public void InitVeiw(List<String> listShow, bool bAdd)
