@@ -66,7 +66,7 @@ namespace QQGameRecord
             {
                 iNum = Convert.ToInt32(num);
             }
-            finally {; }
+            catch {; }
             if (iNum == 0)
                 return hashtable;
             if (hashtable.ContainsKey(key))
@@ -274,7 +274,7 @@ namespace QQGameRecord
                 MemApi.ReadProcessMemory(hw0, (IntPtr)(baseAddr + offset), buffer, buffer.Length, IntPtr.Zero);
                 MemApi.CloseHandle(hw0);
                 string ss = Encoding.Unicode.GetString(buffer);
-                return ss;
+                return ss.Split('\0')[0];
             }
             catch { return "[ERROR]"; }
         }

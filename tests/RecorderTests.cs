@@ -230,7 +230,7 @@ namespace QQGameRecord.Tests
             MemApi.WriteMemoryValue(0x00500000, "HLDDZ", 0x00410042);
             Assert.Equal(0x00410042, MemApi.ReadMemoryValue(0x00500000, pid));
             Assert.Equal(0x41, MemApi.ReadMemoryByte(0x00500000, 2, pid));
-            Assert.StartsWith("BA\0", MemApi.ReadMemoryString(0x004FFFF0, 0x10, pid));
+            Assert.Equal("BA", MemApi.ReadMemoryString(0x004FFFF0, 0x10, pid));
         }
     }
 }
