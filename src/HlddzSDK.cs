@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using QQGameRecord;
 
 namespace QQGameRecord
 {
@@ -47,7 +46,7 @@ namespace QQGameRecord
                 #region SHOW THREE FORM
                 if (HlddzVar.intSeatMine != intSeat)
                 {
-                    HlddzVar.intSeat = memRead.GetMySeat();
+                    HlddzVar.intSeat = intSeat;
                     if (HlddzVar.intSeat == 0)
                     {
                         HlddzVar.intSeatMine = 0;
@@ -298,7 +297,7 @@ namespace QQGameRecord
             if (this.frmLeft == null || !this.frmLeft.Created)
             {
                 this.frmLeft = new FormBar("左");
-                this.frmLeft.Owner = (Form)this.frmMain;
+                this.frmLeft.Owner = this.frmMain;
                 this.frmLeft.Left = 20; this.frmLeft.Top = 88;
                 this.frmLeft.Show();
             }
@@ -311,7 +310,7 @@ namespace QQGameRecord
             if (this.frmRight == null || !this.frmRight.Created)
             {
                 this.frmRight = new FormBar("右");
-                this.frmRight.Owner = (Form)this.frmMain;
+                this.frmRight.Owner = this.frmMain;
                 this.frmRight.Left = 20; this.frmRight.Top = 126;
                 this.frmRight.Show();
             }
@@ -324,7 +323,7 @@ namespace QQGameRecord
             if (this.frmSelf == null || !this.frmSelf.Created)
             {
                 this.frmSelf = new FormBar("己");
-                this.frmSelf.Owner = (Form)this.frmMain;
+                this.frmSelf.Owner = this.frmMain;
                 this.frmSelf.Left = 20; this.frmSelf.Top = 164;
                 if (GameVar.bShowSelf)
                     this.frmSelf.Show();
@@ -340,7 +339,7 @@ namespace QQGameRecord
             {
                 this.frmRemain = new FormRemain("尚未出现");
                 this.frmRemain.PFu = 1;
-                this.frmRemain.Owner = (Form)this.frmMain;
+                this.frmRemain.Owner = this.frmMain;
                 this.frmRemain.Left = 20; this.frmRemain.Top = 202;
                 this.frmRemain.Show();
             }
@@ -413,9 +412,7 @@ namespace QQGameRecord
         /// <summary>获取自己的牌</summary>
         public string GetMp()
         {
-            List<String> p = new List<String>();
-            p = memRead.GetMyPAll();
-            return String.Join<String>(",", p.ToArray());
+            return String.Join(",", memRead.GetMyPAll());
         }
     }
 }
