@@ -19,7 +19,7 @@ namespace QQGameRecord
             FormBar.InitBar(this, lblP, 680);
         }
         /// <summary>bAdd 为 false 时先清空，再记入 listShow</summary>
-        public void InitVeiw(List<String> listShow, bool bAdd)
+        public void InitView(List<String> listShow, bool bAdd)
         {
             if (!bAdd) listP.Clear();
             listP.AddRange(listShow);

@@ -129,7 +129,7 @@ namespace QQGameRecord
                                 HlddzVar.listPAll.RemoveAt(iIdx);
                         }
                         frmRemainShow = HlddzVar.listPAll;
-                        frmRemain.InitVeiw(frmRemainShow, false);
+                        frmRemain.InitView(frmRemainShow, false);
                         GameVar.euGameStatus = EnumGameStatus.Playing;
                         if (frmMine != null)
                         {
