@@ -43,7 +43,7 @@ namespace QQGameRecord
             if (memRead.CheckProcess(GameVar.GameProcessName))
             {
                 int intSeat = memRead.GetMySeat();
-                #region SHOW THREE FORM
+                #region 座位
                 if (HlddzVar.intSeatMine != intSeat)
                 {
                     HlddzVar.intSeat = intSeat;
